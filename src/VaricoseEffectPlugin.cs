@@ -389,7 +389,7 @@ namespace VaricoseEffect
 						// The drift is -1, 0 or +1. Two parents landing on one cell merge into a
 						// single strand.
 						rx = r.Next(x - 1, x + 2);
-						if (rx < 0) rx = 0; 
+						if (rx < Left) rx = Left;
 						if (rx > Right - 1) rx = Right - 1;
 						mGrid[rx, l] = 1;
 						for (k = 1; k <= mWidth; ++k)
