@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using PaintDotNet;
 using PaintDotNet.Effects;
 using PaintDotNet.IndirectUI;
@@ -52,8 +53,11 @@ namespace VaricoseEffect.Tests
 		[Fact]
 		public void PluginSupportInfoDescribesThePlugin()
 		{
-			PluginSupportInfo info = new PluginSupportInfo();
+			// As the host finds it: through the effect's attribute.
+			PluginSupportInfoAttribute attribute = typeof(VaricoseEffectPlugin).GetCustomAttribute<PluginSupportInfoAttribute>();
+			PluginSupportInfo info = (PluginSupportInfo)Activator.CreateInstance(attribute.Type);
 
+			Assert.Equal("Varicose 2", attribute.DisplayName);
 			Assert.Equal("MelraRio", info.Author);
 			Assert.Equal("Copyright © 2018 by MelraRio", info.Copyright);
 			Assert.Equal("Varicose 2", info.DisplayName);
