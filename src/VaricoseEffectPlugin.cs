@@ -426,7 +426,7 @@ namespace VaricoseEffect
 								}
 								else
 								{
-									if (x - 1 >= 0) mGrid[x - 1, l + 1] = 1;
+									if (x - 1 >= Left) mGrid[x - 1, l + 1] = 1;
 								}
 							}
 						}						

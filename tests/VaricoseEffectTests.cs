@@ -175,6 +175,25 @@ namespace VaricoseEffect.Tests
 			Assert.Contains(Row(result, 79), c => !c.Equals(Gray));
 		}
 
+		// Renders one column left of the selection too: a branch written there would show in it.
+		[Fact]
+		public void ABranchAtTheSelectionsLeftEdgeStaysInsideIt()
+		{
+			for (int reseed = 1; reseed <= 10; ++reseed)
+			{
+				VaricoseEffectPlugin effect = new VaricoseEffectPlugin();
+				PropertyCollection props = effect.CreatePropertyCollection();
+				props[VaricoseEffectPlugin.PropertyNames.Frequency].Value = 1;
+				props[VaricoseEffectPlugin.PropertyNames.Chance].Value = 100;
+				props[VaricoseEffectPlugin.PropertyNames.Reseed].Value = reseed;
+				Surface src = new Surface(60, 80), dst = new Surface(60, 80);
+				effect.EnvironmentParameters = new EffectEnvironmentParameters(Red, Blue, src, new Rectangle(20, 0, 4, 80));
+				effect.SetRenderInfo(new PropertyBasedEffectConfigToken(props), new RenderArgs(dst), new RenderArgs(src));
+				effect.Render(new[] { new Rectangle(19, 0, 5, 80) }, 0, 1);
+				for (int y = 0; y < 80; ++y) Assert.Equal(src[19, y], dst[19, y]);
+			}
+		}
+
 		// The name is read into a static field when the type is first touched, so each language
 		// loads the effect in an application domain of its own, as a host started in it would.
 		[Theory]
