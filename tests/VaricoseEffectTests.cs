@@ -21,6 +21,12 @@ namespace VaricoseEffect.Tests
 		// gray 60x80 image with primary red and secondary blue, and returns the result.
 		private static Surface Render(Rectangle? selection, params object[] options)
 		{
+			return Render(selection, null, options);
+		}
+
+		// Renders the rectangle given, or the selection's bounds where none is given.
+		private static Surface Render(Rectangle? selection, Rectangle? rendered, params object[] options)
+		{
 			VaricoseEffectPlugin effect = new VaricoseEffectPlugin();
 			PropertyCollection props = effect.CreatePropertyCollection();
 			for (int i = 0; i < options.Length; i += 2) props[options[i]].Value = options[i + 1];
@@ -30,7 +36,7 @@ namespace VaricoseEffect.Tests
 					src[x, y] = dst[x, y] = Gray;
 			effect.EnvironmentParameters = new EffectEnvironmentParameters(Red, Blue, src, selection);
 			effect.SetRenderInfo(new PropertyBasedEffectConfigToken(props), new RenderArgs(dst), new RenderArgs(src));
-			effect.Render(new[] { effect.EnvironmentParameters.GetSelection(src.Bounds).GetBoundsInt() }, 0, 1);
+			effect.Render(new[] { rendered ?? effect.EnvironmentParameters.GetSelection(src.Bounds).GetBoundsInt() }, 0, 1);
 			return dst;
 		}
 
@@ -181,16 +187,10 @@ namespace VaricoseEffect.Tests
 		{
 			for (int reseed = 1; reseed <= 10; ++reseed)
 			{
-				VaricoseEffectPlugin effect = new VaricoseEffectPlugin();
-				PropertyCollection props = effect.CreatePropertyCollection();
-				props[VaricoseEffectPlugin.PropertyNames.Frequency].Value = 1;
-				props[VaricoseEffectPlugin.PropertyNames.Chance].Value = 100;
-				props[VaricoseEffectPlugin.PropertyNames.Reseed].Value = reseed;
-				Surface src = new Surface(60, 80), dst = new Surface(60, 80);
-				effect.EnvironmentParameters = new EffectEnvironmentParameters(Red, Blue, src, new Rectangle(20, 0, 4, 80));
-				effect.SetRenderInfo(new PropertyBasedEffectConfigToken(props), new RenderArgs(dst), new RenderArgs(src));
-				effect.Render(new[] { new Rectangle(19, 0, 5, 80) }, 0, 1);
-				for (int y = 0; y < 80; ++y) Assert.Equal(src[19, y], dst[19, y]);
+				Surface result = Render(new Rectangle(20, 0, 4, 80), new Rectangle(19, 0, 5, 80), VaricoseEffectPlugin.PropertyNames.Frequency, 1,
+					VaricoseEffectPlugin.PropertyNames.Chance, 100, VaricoseEffectPlugin.PropertyNames.Reseed, reseed);
+
+				for (int y = 0; y < 80; ++y) Assert.Equal(Gray, result[19, y]);
 			}
 		}
 
