@@ -101,7 +101,7 @@ namespace VaricoseEffect
 	public class VaricoseEffectPlugin : PropertyBasedEffect
 	{
 		//language var to determine languae of GUI
-        public static string CICC = CultureInfo.CurrentUICulture.EnglishName;
+        public static string UILanguage = CultureInfo.CurrentUICulture.EnglishName;
 		// Used for the effect's Name (first time we see it)
         public static string StaticName
         {
@@ -109,11 +109,11 @@ namespace VaricoseEffect
               {
                        // EnglishName is "French" or "Russian" only for the neutral culture.
                        // Regional cultures such as fr-FR read "French (France)" and get English.
-                       if (CICC == "French") 
+                       if (UILanguage == "French") 
                        {
                            return "Varices 2";
                        } 
-                       else if (CICC == "Russian")
+                       else if (UILanguage == "Russian")
                        {
                            return "Варикоз 2";
                        }
@@ -145,11 +145,11 @@ namespace VaricoseEffect
 		{
 		      get
                   {
-                       if (CICC == "French") 
+                       if (UILanguage == "French") 
                        {
                            return "Copyright © 2018 par MelraRio\nTous droits réservés.";
                        } 
-                       else if (CICC == "Russian")
+                       else if (UILanguage == "Russian")
                        {
                            return "Copyright ©MelraRio, 2018\n"+"Все права защищены.";
                        }
@@ -216,7 +216,7 @@ namespace VaricoseEffect
 			// label.
 			configUI.SetPropertyControlValue(PropertyNames.UsePrimaryAndSecondary, ControlInfoPropertyNames.DisplayName, string.Empty);
            	configUI.SetPropertyControlValue(PropertyNames.ShinyLine, ControlInfoPropertyNames.DisplayName, string.Empty);
-           	if (CICC == "French") 
+           	if (UILanguage == "French") 
            	{
            	    configUI.SetPropertyControlValue(PropertyNames.UsePrimaryAndSecondary, ControlInfoPropertyNames.Description, "Utiliser les couleurs primaire et secondaire");
 				configUI.SetPropertyControlValue(PropertyNames.Frequency, ControlInfoPropertyNames.DisplayName, "Fréquence");
@@ -228,7 +228,7 @@ namespace VaricoseEffect
                 configUI.SetPropertyControlValue(PropertyNames.ShinyLine, ControlInfoPropertyNames.Description, "Ajouter une ligne brillante");
            	    configUI.SetPropertyControlValue(PropertyNames.Quality, ControlInfoPropertyNames.DisplayName, "Qualité (AA)");
            	}
-           	else if (CICC == "Russian") 
+           	else if (UILanguage == "Russian") 
            	{
            	   configUI.SetPropertyControlValue(PropertyNames.UsePrimaryAndSecondary, ControlInfoPropertyNames.Description, "Использовать основной и дополнительный цвета");
 				configUI.SetPropertyControlValue(PropertyNames.Frequency, ControlInfoPropertyNames.DisplayName, "Частота");
