@@ -26,7 +26,7 @@ namespace VaricoseEffect
 			get
 			{
 				// Indexing [0] throws unless the assembly carries this attribute.
-				return ((AssemblyCopyrightAttribute)base.GetType().Assembly.GetCustomAttributes(typeof(AssemblyCopyrightAttribute), false)[0]).Copyright;
+				return ((AssemblyCopyrightAttribute)GetType().Assembly.GetCustomAttributes(typeof(AssemblyCopyrightAttribute), false)[0]).Copyright;
 			}
 		}
 
@@ -34,7 +34,7 @@ namespace VaricoseEffect
 		{
 			get
 			{
-				return ((AssemblyProductAttribute)base.GetType().Assembly.GetCustomAttributes(typeof(AssemblyProductAttribute), false)[0]).Product;
+				return ((AssemblyProductAttribute)GetType().Assembly.GetCustomAttributes(typeof(AssemblyProductAttribute), false)[0]).Product;
 			}
 		}
 
@@ -42,7 +42,7 @@ namespace VaricoseEffect
 		{
 			get
 			{
-				return base.GetType().Assembly.GetName().Version;
+				return GetType().Assembly.GetName().Version;
 			}
 		}
 
@@ -261,7 +261,7 @@ namespace VaricoseEffect
 		{
             props[ControlInfoPropertyNames.WindowHelpContentType].Value = WindowHelpContentType.PlainText;
 
-            Version ver = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
+            Version ver = Assembly.GetExecutingAssembly().GetName().Version;
 			string versionInfo = " V"+ver.Major+"."+ver.Minor+"."+ver.Build+"."+ver.Revision+"\n\n"+StaticDescription+"\n";
 			
 			//Plugin name in edit box(CTRL+F)
@@ -284,7 +284,7 @@ namespace VaricoseEffect
 			mWidth = newToken.GetProperty<Int32Property>(PropertyNames.Width).Value-1;
 			mThickness = newToken.GetProperty<Int32Property>(PropertyNames.Thickness).Value;
 			// The percentage becomes a probability checked once per spine per row.
-			mChance = (double)newToken.GetProperty<Int32Property>(PropertyNames.Chance).Value/100.0;
+			mChance = newToken.GetProperty<Int32Property>(PropertyNames.Chance).Value/100.0;
 			mReseed = newToken.GetProperty<Int32Property>(PropertyNames.Reseed).Value;
 			// The 0 to 255 slider range fits a byte unchanged.
 			mBlend = (byte)newToken.GetProperty<Int32Property>(PropertyNames.Blend).Value;
@@ -319,7 +319,7 @@ namespace VaricoseEffect
 			// Gap left between strands when the selection width is shared evenly. For example,
 			// width 400, Frequency 16 and mWidth 3 give (400 - 48) / 16 = 22. It never drops below
 			// 1, so a slot is never narrower than one strand plus one pixel.
-			I = (double)(Width - mFrequency * mWidth) / (double)mFrequency;
+			I = (double)(Width - mFrequency * mWidth) / mFrequency;
 			if (I < 1) I = 1;
 			
 			for (l = 0; l < mFrequency; ++l)
@@ -328,8 +328,8 @@ namespace VaricoseEffect
 				// 2 starts somewhere from Left+50 to Left+73.
 				i = I + mWidth;
 				
-				X = Left + (int)((double)l * i);
-				x = Left + (int)((double)(l + 1) * i) - 1;
+				X = Left + (int)(l * i);
+				x = Left + (int)((l + 1) * i) - 1;
 				
 				if (X < Left) X = Left;
 				
@@ -591,7 +591,7 @@ namespace VaricoseEffect
 									// adds plain source colour, which softens the edge.
 									if (val > 0 || val2 > 0)
 									{
-										ColorBgra mSample0 = SrcArgs.Surface.GetBilinearSample((float)xx, (float)yy);
+										ColorBgra mSample0 = SrcArgs.Surface.GetBilinearSample(xx, yy);
 										
 										if (val == 1 || val == 11)
 										{
