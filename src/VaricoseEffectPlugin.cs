@@ -308,7 +308,7 @@ namespace VaricoseEffect
 			mGrid = new byte[srcArgs.Width, srcArgs.Height];
 			
 			int X, x, l, k, rx, ix;
-			double I, i;
+			double gap, slot;
 			int Left = selection.Left;
 			int Right = selection.Right;
 			int Top = selection.Top;
@@ -319,17 +319,17 @@ namespace VaricoseEffect
 			// Gap left between strands when the selection width is shared evenly. For example,
 			// width 400, Frequency 16 and mWidth 3 give (400 - 48) / 16 = 22. It never drops below
 			// 1, so a slot is never narrower than one strand plus one pixel.
-			I = (double)(Width - mFrequency * mWidth) / mFrequency;
-			if (I < 1) I = 1;
+			gap = (double)(Width - mFrequency * mWidth) / mFrequency;
+			if (gap < 1) gap = 1;
 			
 			for (l = 0; l < mFrequency; ++l)
 			{
-				// Each strand gets a slot of i pixels. With the numbers above, i is 25, so strand
-				// 2 starts somewhere from Left+50 to Left+73.
-				i = I + mWidth;
+				// Each strand gets a slot this many pixels wide. With the numbers above, slot is 25,
+				// so strand 2 starts somewhere from Left+50 to Left+73.
+				slot = gap + mWidth;
 				
-				X = Left + (int)(l * i);
-				x = Left + (int)((l + 1) * i) - 1;
+				X = Left + (int)(l * slot);
+				x = Left + (int)((l + 1) * slot) - 1;
 				
 				if (X < Left) X = Left;
 				
