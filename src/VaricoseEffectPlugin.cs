@@ -477,22 +477,22 @@ namespace VaricoseEffect
 				SecondaryColor = ColorBgra.White;
 			}
 			
-			ColorBgra mSample = PrimaryColor;
+			ColorBgra sample = PrimaryColor;
 			
-			int qualityCount = 0, qualityCount2 = 0;
+			int qualityCount = 0, qualitySquared = 0;
 			PointF[] qualityArray;
 			
 			if (mQuality > 0)
 			{
 				// Quality q takes q*q+1 samples. For q=2 the offsets are (0,0), (.5,.25), (0,.5),
 				// (.5,.75) and (0,1).
-				qualityCount2 = mQuality * mQuality;
-				qualityCount = qualityCount2 + 1;
+				qualitySquared = mQuality * mQuality;
+				qualityCount = qualitySquared + 1;
 				qualityArray = new PointF[qualityCount];
 				for (var i = 0; i < qualityCount; ++i)
 				{
-					double x = (double)(i * mQuality) / qualityCount2;
-					double y = (double)i / qualityCount2;
+					double x = (double)(i * mQuality) / qualitySquared;
+					double y = (double)i / qualitySquared;
 					
 					// Only the fractional part of x is kept, so x offsets wrap within one pixel
 					// while y climbs from 0 to 1.
@@ -516,37 +516,37 @@ namespace VaricoseEffect
 					
 					for (int x = rect.Left; x < rect.Right; ++x)
 					{
-						mSample = SrcArgs.Surface[x, y];
+						sample = SrcArgs.Surface[x, y];
 						
 						if (mQuality <= 0)
 						{
-							byte gg = mGrid[x, y];
+							byte code = mGrid[x, y];
 							// Codes 1 and 11 blend the primary colour at full intensity and 12 the
 							// secondary. Code 3 blends both in turn at half intensity.
-							if (gg == 1 || gg == 11)
+							if (code == 1 || code == 11)
 							{
-								mSample = ColorBgra.Blend(mSample, PrimaryColor, mBlend);							
+								sample = ColorBgra.Blend(sample, PrimaryColor, mBlend);							
 							}
-							else if (gg == 2 || gg == 12)
+							else if (code == 2 || code == 12)
 							{
-								mSample = ColorBgra.Blend(mSample, SecondaryColor, mBlend);
+								sample = ColorBgra.Blend(sample, SecondaryColor, mBlend);
 							}
-							else if (gg == 13)
+							else if (code == 13)
 							{
-								mSample = ColorBgra.Blend(mSample, PrimaryColor, (byte)(mBlend >> 1));
-								mSample = ColorBgra.Blend(mSample, SecondaryColor, (byte)(mBlend >> 1));
+								sample = ColorBgra.Blend(sample, PrimaryColor, (byte)(mBlend >> 1));
+								sample = ColorBgra.Blend(sample, SecondaryColor, (byte)(mBlend >> 1));
 								// The highlight forces RGB to white but keeps the blended alpha.
-								mSample.R = 255;
-								mSample.G = 255;
-								mSample.B = 255;
+								sample.R = 255;
+								sample.G = 255;
+								sample.B = 255;
 							}
-							else if (gg == 3)
+							else if (code == 3)
 							{
-								mSample = ColorBgra.Blend(mSample, PrimaryColor, (byte)(mBlend >> 1));
-								mSample = ColorBgra.Blend(mSample, SecondaryColor, (byte)(mBlend >> 1));
+								sample = ColorBgra.Blend(sample, PrimaryColor, (byte)(mBlend >> 1));
+								sample = ColorBgra.Blend(sample, SecondaryColor, (byte)(mBlend >> 1));
 							}
 							
-							DstArgs.Surface[x, y] = mSample;
+							DstArgs.Surface[x, y] = sample;
 						}
 						else
 						{
@@ -554,73 +554,73 @@ namespace VaricoseEffect
 							
 							foreach (PointF p in qualityArray)
 							{
-								bool oob0 = false, oob1 = false;
+								bool sampleOutside = false, neighbourOutside = false;
 								
 								// Adding 0.5 and truncating rounds the offset, so each sample
 								// lands on this pixel or the next one down or right.
 								int yy = (int)(p.Y + y + 0.5);
-								if (yy < 0 || yy >= SrcArgs.Height) oob0 = true;
-								// oob0 marks a sample outside the surface. oob1 marks that one of
-								// its four neighbours would be, which skips the neighbour test at
-								// the border.
-								if ( (yy - 1) < 0 || (yy + 1) >= SrcArgs.Height) oob1 = true;
+								if (yy < 0 || yy >= SrcArgs.Height) sampleOutside = true;
+								// sampleOutside marks a sample outside the surface. neighbourOutside
+								// marks that one of its four neighbours would be, which skips the
+								// neighbour test at the border.
+								if ( (yy - 1) < 0 || (yy + 1) >= SrcArgs.Height) neighbourOutside = true;
 								
 								int xx = (int)(p.X + x + 0.5);
-								if (xx < 0 || xx >= SrcArgs.Width) oob0 = true;
-								if ( (xx - 1) < 0 || (xx + 1) >= SrcArgs.Width) oob1 = true;
+								if (xx < 0 || xx >= SrcArgs.Width) sampleOutside = true;
+								if ( (xx - 1) < 0 || (xx + 1) >= SrcArgs.Width) neighbourOutside = true;
 								
-								byte val = 0;
-								if (!oob0) val = mGrid[xx, yy];
+								byte code = 0;
+								if (!sampleOutside) code = mGrid[xx, yy];
 								
-								byte val2 = 0;
+								byte neighbourSum = 0;
 								
-								if (!oob1)
+								if (!neighbourOutside)
 								{
 									// Only used as a nonzero test. Four codes of at most 13 sum to
 									// 52, so the byte cannot overflow.
-									val2 += mGrid[xx - 1, yy];
-									val2 += mGrid[xx + 1, yy];
-									val2 += mGrid[xx, yy - 1];
-									val2 += mGrid[xx, yy + 1];
+									neighbourSum += mGrid[xx - 1, yy];
+									neighbourSum += mGrid[xx + 1, yy];
+									neighbourSum += mGrid[xx, yy - 1];
+									neighbourSum += mGrid[xx, yy + 1];
 								}
 								
-								if (!oob0)
+								if (!sampleOutside)
 								{
 									// A sample counts only if it or a neighbour is vein, so bare
 									// image far from a vein is left out. A sample beside a vein
 									// adds plain source colour, which softens the edge.
-									if (val > 0 || val2 > 0)
+									if (code > 0 || neighbourSum > 0)
 									{
-										ColorBgra mSample0 = SrcArgs.Surface.GetBilinearSample(xx, yy);
+										ColorBgra subSample = SrcArgs.Surface.GetBilinearSample(xx, yy);
 										
-										if (val == 1 || val == 11)
+										if (code == 1 || code == 11)
 										{
-											mSample0 = ColorBgra.Blend(mSample0, PrimaryColor, mBlend);
+											subSample = ColorBgra.Blend(subSample, PrimaryColor, mBlend);
 										}
-										else if (val == 2 || val == 12)
+										else if (code == 2 || code == 12)
 										{
-											mSample0 = ColorBgra.Blend(mSample0, SecondaryColor, mBlend);
+											subSample = ColorBgra.Blend(subSample, SecondaryColor, mBlend);
 										}
-										else if (val == 13)
+										else if (code == 13)
 										{
-											mSample0 = ColorBgra.Blend(mSample0, PrimaryColor, (byte)(mBlend >> 1));
-											mSample0 = ColorBgra.Blend(mSample0, SecondaryColor, (byte)(mBlend >> 1));
-											mSample0.R = 255;
-											mSample0.G = 255;
-											mSample0.B = 255;
+											subSample = ColorBgra.Blend(subSample, PrimaryColor, (byte)(mBlend >> 1));
+											subSample = ColorBgra.Blend(subSample, SecondaryColor, (byte)(mBlend >> 1));
+											subSample.R = 255;
+											subSample.G = 255;
+											subSample.B = 255;
 										}
-										else if (val == 3)
+										else if (code == 3)
 										{
-											mSample0 = ColorBgra.Blend(mSample0, PrimaryColor, (byte)(mBlend >> 1));
-											mSample0 = ColorBgra.Blend(mSample0, SecondaryColor, (byte)(mBlend >> 1));
+											subSample = ColorBgra.Blend(subSample, PrimaryColor, (byte)(mBlend >> 1));
+											subSample = ColorBgra.Blend(subSample, SecondaryColor, (byte)(mBlend >> 1));
 										}
 										
 										++sc;
 										
-										sb += mSample0.B;
-										sg += mSample0.G;
-										sr += mSample0.R;
-										sa += mSample0.A;
+										sb += subSample.B;
+										sg += subSample.G;
+										sr += subSample.R;
+										sa += subSample.A;
 									}
 								}
 							}
@@ -630,10 +630,10 @@ namespace VaricoseEffect
 							{
 								// Averages only the counted samples; if 3 of 5 hit, each channel
 								// is their sum divided by 3.
-								mSample = ColorBgra.FromBgra((byte)(sb / sc), (byte)(sg / sc), (byte)(sr / sc), (byte)(sa / sc));
+								sample = ColorBgra.FromBgra((byte)(sb / sc), (byte)(sg / sc), (byte)(sr / sc), (byte)(sa / sc));
 							}
 							
-							DstArgs.Surface[x, y] = mSample;
+							DstArgs.Surface[x, y] = sample;
 						}
 						
 					} // for (int x = rect.Left; x < rect.Right; x++)
