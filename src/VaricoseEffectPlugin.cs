@@ -314,7 +314,6 @@ namespace VaricoseEffect
 			int Top = selection.Top;
 			int Bottom = selection.Bottom;
 			int Width = selection.Width;
-			int Height = selection.Height;		
 			
 			// Gap left between strands when the selection width is shared evenly. For example,
 			// width 400, Frequency 16 and mWidth 3 give (400 - 48) / 16 = 22. It never drops below
@@ -460,8 +459,6 @@ namespace VaricoseEffect
 		// Do the actual work of rendering
 		protected override void OnRender(Rectangle[] rois, int startIndex, int length)
 		{
-			EnvironmentParameters.GetSelection(EnvironmentParameters.SourceSurface.Bounds);
-
 			ColorBgra PrimaryColor = EnvironmentParameters.PrimaryColor;
 			ColorBgra SecondaryColor = EnvironmentParameters.SecondaryColor;
 			
